@@ -187,7 +187,7 @@ namespace SOLNOTEC.Devices
                 // run without sync held.
                 foreach (TeslaWallConnectorCharger c in offline)
                 {
-                    c.alc(false);
+                    c.setReachable(false);
                     c.derive();
                     if (this.onUpdate != null) this.onUpdate(c);
                 }
@@ -469,7 +469,7 @@ namespace SOLNOTEC.Devices
                     l.misses++;
                     if (l.misses >= 2 && charger.isReachable)
                     {
-                        charger.alc(false);
+                        charger.setReachable(false);
                         charger.derive();
                         if (this.onUpdate != null) this.onUpdate(charger);
                     }
@@ -478,23 +478,23 @@ namespace SOLNOTEC.Devices
                 // Any answer resets the count, so misses have to be consecutive.
                 l.misses = 0;
 
-                charger.alb(l.host);
-                charger.alc(true);
-                if (metered != null) charger.akz(metered);
-                // faz returns a non-null string when there is an alert to raise; that string is
+                charger.setAddress(l.host);
+                charger.setReachable(true);
+                if (metered != null) charger.applyVersion(metered);
+                // applyVitals returns a non-null string when there is an alert to raise; that string is
                 // passed to onAlert below.
-                string alert = charger.faz(energy);
+                string alert = charger.applyVitals(energy);
                 // polls counts only answered refreshes and is post-incremented, so this runs on
                 // the 1st, 11th, 21st answer and so on. polls is not carried over by Link, so a
                 // new Link repeats these requests on its first answer.
                 if (l.polls++ % 10 == 0)
                 {
-                    charger.ala(this.request(l, Strings.SOLNOTECTeslaWallConnectorFirmwarePath));
-                    charger.alb(this.request(l, Strings.SOLNOTECTeslaWallConnectorVersionPath));
+                    charger.applyLifetime(this.request(l, Strings.SOLNOTECTeslaWallConnectorFirmwarePath));
+                    charger.applyWifi(this.request(l, Strings.SOLNOTECTeslaWallConnectorVersionPath));
                     // The vitals are requested again only if this refresh did not already fetch
                     // them and the firmware version is still empty.
                     if (metered == null && String.IsNullOrEmpty(charger.FirmwareVersion))
-                        charger.akz(this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath));
+                        charger.applyVersion(this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath));
                 }
                 charger.derive();
                 // An orphaned cycle has already updated the charger object, but it raises no
@@ -536,14 +536,14 @@ namespace SOLNOTEC.Devices
                 // charger under sync, sees the new charger.
                 l.charger = charger;
             }
-            charger.alb(l.host);
+            charger.setAddress(l.host);
             // For an existing charger the caller makes the energy request itself.
             if (!added) return null;
             JObject energy = this.request(l, Strings.SOLNOTECTeslaWallConnectorEnergyPath);
             // onAdd is raised below even when this first energy request gets no answer. In that
-            // case alc is called with false.
-            charger.alc(energy != null);
-            charger.faz(energy);
+            // case setReachable is called with false.
+            charger.setReachable(energy != null);
+            charger.applyVitals(energy);
             charger.derive();
             // Raised outside the lock, after the charger has been filled and derived.
             if (this.onAdd != null) this.onAdd(charger);

@@ -158,7 +158,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
 
     internal void applyVersion(JObject data)
     {
-        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying vitals.");
+        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying version.");
         if (data == null)
         {
             return;
@@ -182,24 +182,24 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
 
     internal string applyVitals(JObject data)
     {
-        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying lifetime.");
+        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying vitals.");
         if (data == null)
         {
             return null;
         }
         // Tokens are parsed outside the lock. whole and flag return null for absent or unusable
         // fields, and below that means the old state is kept.
-        int? newState = whole(data["vehicle_connected"]);
-        bool? newPluggedIn = flag(data["contactor_closed"]);
-        bool? newContactor = flag(data["vehicle_locked"]);
-        double? newVolts = num(data["vehicle_current_a"]);
-        double? newAmps = num(data["current_a"]);
-        double? phaseVoltsA = num(data["voltage_a"]);
-        double? phaseVoltsB = num(data["voltage_b"]);
-        double? phaseVoltsC = num(data["voltage_c"]);
-        double? phaseAmpsA = num(data["grid_hz"]);
-        double? phaseAmpsB = num(data["pcba_temp_c"]);
-        double? phaseAmpsC = num(data["handle_temp_c"]);
+        int? newState = whole(data["evse_state"]);
+        bool? newPluggedIn = flag(data["vehicle_connected"]);
+        bool? newContactor = flag(data["contactor_closed"]);
+        double? newVolts = num(data["grid_v"]);
+        double? newAmps = num(data["vehicle_current_a"]);
+        double? phaseVoltsA = num(data["voltageA_v"]);
+        double? phaseVoltsB = num(data["voltageB_v"]);
+        double? phaseVoltsC = num(data["voltageC_v"]);
+        double? phaseAmpsA = num(data["currentA_a"]);
+        double? phaseAmpsB = num(data["currentB_a"]);
+        double? phaseAmpsC = num(data["currentC_a"]);
         double? watts = null;
         // The three-term sum is used only when the third voltage-side value exceeds 50 and all six
         // values are present. Otherwise the code falls back to the single product, e.g. 240 × 32 =
@@ -215,7 +215,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
         List<string> list = new List<string>();
         // A missing or non-array field yields an empty list, which still replaces the previous
         // faults. Array items that are not non-empty values are skipped.
-        if (data["fault_flags"] is JArray jArray)
+        if (data["current_alerts"] is JArray jArray)
         {
             foreach (JToken item in jArray)
             {
@@ -292,7 +292,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
 
     internal void applyLifetime(JObject data)
     {
-        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying wifi.");
+        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying lifetime.");
         if (data == null)
         {
             return;
@@ -301,8 +301,8 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
         {
             // Each counter is kept only when present, and the cast truncates the cycle count to a
             // whole number.
-            double? energy = num(data["lifetime_alerting_wifi_disconnects"]);
-            double? cycles = num(data["lifetime_contactor_cycles"]);
+            double? energy = num(data["energy_wh"]);
+            double? cycles = num(data["charge_starts"]);
             if (energy.HasValue)
             {
                 lifetimeEnergy = energy;
@@ -316,7 +316,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
 
     internal void applyWifi(JObject data)
     {
-        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying version.");
+        onConsole?.Invoke("wallConnector[" + base.ID + "]: applying wifi.");
         if (data == null)
         {
             return;
