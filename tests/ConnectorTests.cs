@@ -30,6 +30,7 @@ public class ConnectorTests
         Assert.Equal((SOLNOTECApplianceStatus.running, "Charging", "Plugged In"), (charging.status, charging.statusText, charging.stage));
         Assert.Equal(7680, charging.powerW);
         Assert.Contains("Power: 7.7 kW", charging.details);
+        Assert.Contains("Voltage: 240.0 V", charging.details);
         Assert.Contains("Wi-Fi: -58 dBm (Garage)", charging.details);
         Assert.Contains("Lifetime: 1500.00 kWh", charging.details);
         Assert.Contains("Firmware: 24.28.3", charging.details);
