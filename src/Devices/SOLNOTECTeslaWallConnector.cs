@@ -1,13 +1,13 @@
 /*
  * Keeps a set of charger connections, one per distinct address, and a dictionary of charger
- * objects keyed by the serial each charger reports in its vitals. Link first tears down the old
+ * objects keyed by the serial each charger reports in its version. Link first tears down the old
  * connections and builds new ones. Each new connection takes over the charger and miss count of an
  * old one with the same host. Link then takes off-line any reachable charger no connection points
  * to, polls once on the caller's thread, and starts a polling helper whose ticks run onPoll,
  * pollAll and refresh for every connection. The chargers, links and poller are guarded by sync,
  * but network requests run outside it. A generation number captured at each Link lets a poll cycle
  * detect that a later Link or Dispose has replaced it, so it stops before changing shared state or
- * raising events. Charger objects are created only when a vitals answer carries a serial, and they
+ * raising events. Charger objects are created only when a version answer carries a serial, and they
  * are kept across Dispose and Link.
  */
 using System;
@@ -23,7 +23,7 @@ namespace SOLNOTEC.Devices
     /// <summary>
     /// Talks to one or more native Tesla Wall Connector chargers over their local network API.
     /// Each charger is surfaced as its own <see cref="TeslaWallConnectorCharger"/> through
-    /// <see cref="Devices"/> (keyed by the charger's vitals serial). <see cref="onUpdate"/>
+    /// <see cref="Devices"/> (keyed by the charger's version serial). <see cref="onUpdate"/>
     /// carries a state change, <see cref="onAdd"/> a newly added charger, and
     /// <see cref="onAlert"/> an alert key the charger is reporting.
     /// </summary>
@@ -90,7 +90,7 @@ namespace SOLNOTEC.Devices
         /// <value>The check answer timeout, in seconds (default 4).</value>
         public int checkSeconds { get { return check; } set { check = value; } }
         /// <summary>
-        /// Copies the chargers being managed, keyed by vitals serial. The copy is safe to
+        /// Copies the chargers being managed, keyed by version serial. The copy is safe to
         /// enumerate while polls continue.
         /// </summary>
         /// <value>A new dictionary of the charger serials and their devices.</value>
@@ -161,7 +161,7 @@ namespace SOLNOTEC.Devices
                         if (link != null)
                         {
                             // The hosts are matched case-insensitively. A carried-over charger
-                            // makes refresh skip the vitals lookup and go straight to the energy
+                            // makes refresh skip the version lookup and go straight to the vitals
                             // request. A carried-over miss count of 1 means a single further miss
                             // takes the charger off-line.
                             ChargerLink previous = old.FirstOrDefault(o => o.host.Equals(b, StringComparison.OrdinalIgnoreCase));
@@ -240,7 +240,7 @@ namespace SOLNOTEC.Devices
 
         /// <summary>
         /// Checks whether the given address is a native Tesla Wall Connector charger, by asking
-        /// its local API for its vitals within the check answer timeout.
+        /// its local API for its version within the check answer timeout.
         /// </summary>
         /// <param name="host">The charger IP address.</param>
         /// <returns>
@@ -266,9 +266,9 @@ namespace SOLNOTEC.Devices
                     if (!http.Link(Strings.SOLNOTECTeslaWallConnectorCheckAddressUri +
                         address + Strings.SOLNOTECTeslaWallConnectorCheckAddressPath, this.checkSeconds,
                         Strings.SOLNOTECTeslaWallConnectorCheckAddressMethod)) return null;
-                    // Set after Link, so the vitals request also waits checkSeconds.
+                    // Set after Link, so the version request also waits checkSeconds.
                     http.TimeOut = this.checkSeconds;
-                    string body = http.getString(Strings.SOLNOTECTeslaWallConnectorVitalsPath, 1);
+                    string body = http.getString(Strings.SOLNOTECTeslaWallConnectorVersionPath, 1);
                     // No answer at all gives null, which callers can tell apart from false, an
                     // answer that is not a charger.
                     if (!http.Answered) return null;
@@ -365,7 +365,7 @@ namespace SOLNOTEC.Devices
                 // Set after clearLinks. Chargers and the Devices dictionary are left as they are.
                 this.isLinked = false;
                 // The charger objects are kept, holding their last reading; the next Link
-                // reuses them by vitals serial.
+                // reuses them by version serial.
             }
             catch (Exception ex)
             {
@@ -421,21 +421,21 @@ namespace SOLNOTEC.Devices
         }
 
         // Refreshes one connection: on its first answer the charger object is created from the
-        // vitals serial and announced through onAdd, and every answer is then overlaid on the
+        // version serial and announced through onAdd, and every answer is then overlaid on the
         // derived state. A charger whose connection misses two answers in a row goes off-line.
         private bool refresh(ChargerLink l, int poll)
         {
             this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorRefreshHelp + l.host);
             try
             {
-                // metered is filled only on the first-answer path. energy is filled early only
+                // version is filled only on the first-answer path. vitals is filled early only
                 // when addCharger has just created the charger.
-                JObject metered = null, energy = null;
+                JObject version = null, vitals = null;
                 TeslaWallConnectorCharger charger;
                 if (l.charger == null)
                 {
-                    metered = this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath);
-                    string serial = TeslaWallConnectorCharger.text(metered == null ? null : metered[Strings.SOLNOTECTeslaWallConnectorSerialProperty]);
+                    version = this.request(l, Strings.SOLNOTECTeslaWallConnectorVersionPath);
+                    string serial = TeslaWallConnectorCharger.text(version == null ? null : version[Strings.SOLNOTECTeslaWallConnectorSerialProperty]);
                     // The message is reported once per run of answers without a serial. The first
                     // such answer logs it and sets the flag; later answered polls stay quiet. A
                     // poll with no answer clears the flag, so the next answered non-charger
@@ -451,19 +451,19 @@ namespace SOLNOTEC.Devices
                     // Checked before addCharger, so an orphaned cycle never adds a charger to the
                     // dictionary or raises onAdd.
                     if (poll != this.generation) return false;
-                    // A newly created charger returns its first energy answer, and it then runs
+                    // A newly created charger returns its first vitals answer, and it then runs
                     // through the steps below as well, so onUpdate follows onAdd in the same
-                    // refresh. For an existing serial this returns null, and energy is requested
+                    // refresh. For an existing serial this returns null, and vitals is requested
                     // next.
-                    energy = this.addCharger(l, serial);
+                    vitals = this.addCharger(l, serial);
                 }
                 charger = l.charger;
-                if (energy == null) energy = this.request(l, Strings.SOLNOTECTeslaWallConnectorEnergyPath);
+                if (vitals == null) vitals = this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath);
                 if (poll != this.generation) return false; // Re-linked while waiting on the charger.
 
-                if (energy == null)
+                if (vitals == null)
                 {
-                    // Counts consecutive missed energy answers. The first miss only counts; the
+                    // Counts consecutive missed vitals answers. The first miss only counts; the
                     // second takes the charger off-line. Further misses keep counting but raise no
                     // update, because isReachable gates the update.
                     l.misses++;
@@ -480,21 +480,21 @@ namespace SOLNOTEC.Devices
 
                 charger.setAddress(l.host);
                 charger.setReachable(true);
-                if (metered != null) charger.applyVersion(metered);
+                if (version != null) charger.applyVersion(version);
                 // applyVitals returns a non-null string when there is an alert to raise; that string is
                 // passed to onAlert below.
-                string alert = charger.applyVitals(energy);
+                string alert = charger.applyVitals(vitals);
                 // polls counts only answered refreshes and is post-incremented, so this runs on
                 // the 1st, 11th, 21st answer and so on. polls is not carried over by Link, so a
                 // new Link repeats these requests on its first answer.
                 if (l.polls++ % 10 == 0)
                 {
-                    charger.applyLifetime(this.request(l, Strings.SOLNOTECTeslaWallConnectorFirmwarePath));
-                    charger.applyWifi(this.request(l, Strings.SOLNOTECTeslaWallConnectorVersionPath));
-                    // The vitals are requested again only if this refresh did not already fetch
-                    // them and the firmware version is still empty.
-                    if (metered == null && String.IsNullOrEmpty(charger.FirmwareVersion))
-                        charger.applyVersion(this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath));
+                    charger.applyLifetime(this.request(l, Strings.SOLNOTECTeslaWallConnectorLifetimePath));
+                    charger.applyWifi(this.request(l, Strings.SOLNOTECTeslaWallConnectorWifiPath));
+                    // The version is requested again only if this refresh did not already fetch
+                    // it and the firmware version is still empty.
+                    if (version == null && String.IsNullOrEmpty(charger.FirmwareVersion))
+                        charger.applyVersion(this.request(l, Strings.SOLNOTECTeslaWallConnectorVersionPath));
                 }
                 charger.derive();
                 // An orphaned cycle has already updated the charger object, but it raises no
@@ -537,17 +537,17 @@ namespace SOLNOTEC.Devices
                 l.charger = charger;
             }
             charger.setAddress(l.host);
-            // For an existing charger the caller makes the energy request itself.
+            // For an existing charger the caller makes the vitals request itself.
             if (!added) return null;
-            JObject energy = this.request(l, Strings.SOLNOTECTeslaWallConnectorEnergyPath);
-            // onAdd is raised below even when this first energy request gets no answer. In that
+            JObject vitals = this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath);
+            // onAdd is raised below even when this first vitals request gets no answer. In that
             // case setReachable is called with false.
-            charger.setReachable(energy != null);
-            charger.applyVitals(energy);
+            charger.setReachable(vitals != null);
+            charger.applyVitals(vitals);
             charger.derive();
             // Raised outside the lock, after the charger has been filled and derived.
             if (this.onAdd != null) this.onAdd(charger);
-            return energy;
+            return vitals;
         }
 
         // Asks a connection for one of the charger's local API paths, logging (but not raising)
@@ -598,11 +598,11 @@ namespace SOLNOTEC.Devices
             public string host;
             public SOLNOTECHttp http;
             /// <summary>
-            /// Null until an answer carries a vitals serial.
+            /// Null until an answer carries a version serial.
             /// </summary>
             public TeslaWallConnectorCharger charger;
             /// <summary>
-            /// Consecutive missed energy answers; carried across Link by host.
+            /// Consecutive missed vitals answers; carried across Link by host.
             /// </summary>
             public int misses;
             /// <summary>

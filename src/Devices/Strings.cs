@@ -12,10 +12,10 @@ namespace SOLNOTEC.Devices
         internal const string SOLNOTECTeslaWallConnectorCheckAddressUri = "http://";
         internal const string SOLNOTECTeslaWallConnectorCheckAddressPath = "/";
         internal const string SOLNOTECTeslaWallConnectorCheckAddressMethod = "GET";
-        internal const string SOLNOTECTeslaWallConnectorVitalsPath = "/api/1/version";
-        internal const string SOLNOTECTeslaWallConnectorEnergyPath = "/api/1/vitals";
-        internal const string SOLNOTECTeslaWallConnectorFirmwarePath = "/api/1/lifetime";
-        internal const string SOLNOTECTeslaWallConnectorVersionPath = "/api/1/wifi_status";
+        internal const string SOLNOTECTeslaWallConnectorVersionPath = "/api/1/version";
+        internal const string SOLNOTECTeslaWallConnectorVitalsPath = "/api/1/vitals";
+        internal const string SOLNOTECTeslaWallConnectorLifetimePath = "/api/1/lifetime";
+        internal const string SOLNOTECTeslaWallConnectorWifiPath = "/api/1/wifi_status";
         internal const string SOLNOTECTeslaWallConnectorSerialProperty = "serial_number";
         internal const string SOLNOTECTeslaWallConnectorPath = ": ";
         internal const string SOLNOTECTeslaWallConnectorFailed = " failed: ";
