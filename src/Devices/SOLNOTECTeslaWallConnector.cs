@@ -121,7 +121,7 @@ namespace SOLNOTEC.Devices
             lock (sync)
             {
                 if (this.poller != null) this.poller.onConsole = console;
-                foreach (ChargerLink b in this.links) b.http.onConsole = console;
+                foreach (ChargerLink link in this.links) link.http.onConsole = console;
                 foreach (TeslaWallConnectorCharger c in this.chargers.Values) c.onConsole = console;
             }
         }
@@ -153,18 +153,18 @@ namespace SOLNOTEC.Devices
                     // stop.
                     gen = ++this.generation; // Orphan any poll cycle still running.
                     this.links = new List<ChargerLink>();
-                    foreach (string b in keep)
+                    foreach (string host in keep)
                     {
                         // A null result was already reported through onError by makeLink, and that
                         // address gets no connection.
-                        ChargerLink link = this.makeLink(b);
+                        ChargerLink link = this.makeLink(host);
                         if (link != null)
                         {
                             // The hosts are matched case-insensitively. A carried-over charger
                             // makes refresh skip the version lookup and go straight to the vitals
                             // request. A carried-over miss count of 1 means a single further miss
                             // takes the charger off-line.
-                            ChargerLink previous = old.FirstOrDefault(o => o.host.Equals(b, StringComparison.OrdinalIgnoreCase));
+                            ChargerLink previous = old.FirstOrDefault(o => o.host.Equals(host, StringComparison.OrdinalIgnoreCase));
                             if (previous != null)
                             {
                                 // Carry over the charger this address answered as, and its miss count.
@@ -179,7 +179,7 @@ namespace SOLNOTEC.Devices
                     {
                         // Only chargers that are still reachable are collected, so a charger
                         // already off-line gets no second update.
-                        if (c.isReachable && !this.links.Any(b => b.charger == c))
+                        if (c.isReachable && !this.links.Any(link => link.charger == c))
                             offline.Add(c);
                     }
                 }
@@ -289,11 +289,11 @@ namespace SOLNOTEC.Devices
 
         // Trims an entered address down to a bare IP address or host name: drops a scheme and
         // anything after the first "/".
-        private string withoutScheme(string b)
+        private string withoutScheme(string entry)
         {
-            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorWithoutSchemeHelp + b);
+            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorWithoutSchemeHelp + entry);
             // A null entry becomes empty, which Link drops and checkAddress turns into null.
-            string host = (b ?? String.Empty).Trim();
+            string host = (entry ?? String.Empty).Trim();
             // The cuts of 7 and 8 characters assume the two scheme strings are exactly that long,
             // so keep them in step if either string changes.
             if (host.StartsWith(Strings.SOLNOTECTeslaWallConnectorHttpScheme, StringComparison.OrdinalIgnoreCase))
@@ -305,22 +305,22 @@ namespace SOLNOTEC.Devices
         }
 
         // Builds one connection. A null return means the connection could not be set up.
-        private ChargerLink makeLink(string b)
+        private ChargerLink makeLink(string host)
         {
-            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorMakeLinkHelp + b);
+            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorMakeLinkHelp + host);
             // Each connection gets its own http object. Its timeout and its Link both use
             // timeoutSeconds as read at this moment.
-            ChargerLink c = new ChargerLink { host = b, http = new SOLNOTECHttp(false, true) };
-            c.http.onConsole = this.onConsole;
-            c.http.onException = this.onException;
-            c.http.TimeOut = this.timeoutSeconds;
-            if (c.http.Link(Strings.SOLNOTECTeslaWallConnectorCheckAddressUri + b +
+            ChargerLink link = new ChargerLink { host = host, http = new SOLNOTECHttp(false, true) };
+            link.http.onConsole = this.onConsole;
+            link.http.onException = this.onException;
+            link.http.TimeOut = this.timeoutSeconds;
+            if (link.http.Link(Strings.SOLNOTECTeslaWallConnectorCheckAddressUri + host +
                 Strings.SOLNOTECTeslaWallConnectorCheckAddressPath, this.timeoutSeconds,
-                Strings.SOLNOTECTeslaWallConnectorCheckAddressMethod)) return c;
+                Strings.SOLNOTECTeslaWallConnectorCheckAddressMethod)) return link;
             // A connection that cannot be set up is closed here, so the caller only has to check
             // for null.
-            c.http.Dispose();
-            if (this.onError != null) this.onError(Strings.SOLNOTECTeslaWallConnectorSkipError + b + Strings.SOLNOTECTeslaWallConnectorNotChargerError);
+            link.http.Dispose();
+            if (this.onError != null) this.onError(Strings.SOLNOTECTeslaWallConnectorSkipError + host + Strings.SOLNOTECTeslaWallConnectorNotChargerError);
             return null;
         }
 
@@ -337,12 +337,12 @@ namespace SOLNOTEC.Devices
                 // finds either the live poller or null.
                 if (this.poller != null) { this.poller.Dispose(); this.poller = null; }
                 old = this.links;
-                foreach (ChargerLink b in old)
+                foreach (ChargerLink link in old)
                 {
                     // The teardown may abort the poll's answer wait, which throws; that is
                     // the work being cancelled, not an error to report.
-                    b.http.onException = null;
-                    b.http.Dispose();
+                    link.http.onException = null;
+                    link.http.Dispose();
                 }
                 // Later polls see this empty list until Link fills a new one.
                 this.links = new List<ChargerLink>();
@@ -376,16 +376,16 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// Runs on each poller tick with the generation the tick was created for.
         /// </summary>
-        private void onPoll(int b)
+        private void onPoll(int gen)
         {
-            if (this.onConsole != null) this.onConsole(Strings.SOLNOTECTeslaWallConnectorPollerHelp + b);
+            if (this.onConsole != null) this.onConsole(Strings.SOLNOTECTeslaWallConnectorPollerHelp + gen);
             try
             {
-                bool reached = this.pollAll(b);
+                bool reached = this.pollAll(gen);
                 SOLNOTECPolling poll;
                 // The poller is fetched only if this cycle is still current, so an orphaned cycle
                 // never reports a result to a newer poller.
-                lock (this.sync) { poll = (b == this.generation && this.poller != null) ? this.poller : null; }
+                lock (this.sync) { poll = (gen == this.generation && this.poller != null) ? this.poller : null; }
                 if (poll == null) return;
                 // The result is reported outside the lock.
                 if (reached) poll.Succeeded(); else poll.Failed();
@@ -398,22 +398,22 @@ namespace SOLNOTEC.Devices
 
         // One poll cycle: a refresh of every link. A cycle that finds itself orphaned stops
         // where it is and leaves isOnline alone.
-        private bool pollAll(int b)
+        private bool pollAll(int gen)
         {
-            if (this.onConsole != null) this.onConsole(Strings.SOLNOTECTeslaWallConnectorPollerUpdateHelp + b);
+            if (this.onConsole != null) this.onConsole(Strings.SOLNOTECTeslaWallConnectorPollerUpdateHelp + gen);
             List<ChargerLink> current;
             // A stale generation gives an empty list, so the loop is skipped and the check below
             // returns false.
-            lock (this.sync) { current = (b == this.generation) ? this.links.ToList() : new List<ChargerLink>(); }
+            lock (this.sync) { current = (gen == this.generation) ? this.links.ToList() : new List<ChargerLink>(); }
             bool reached = false;
             foreach (ChargerLink link in current)
             {
                 // Checked before each connection, since every refresh can wait up to the request
                 // timeout and a Link or Dispose can happen meanwhile.
-                if (b != this.generation) return false;
-                if (this.refresh(link, b)) reached = true;
+                if (gen != this.generation) return false;
+                if (this.refresh(link, gen)) reached = true;
             }
-            if (b != this.generation) return false;
+            if (gen != this.generation) return false;
             // True when at least one connection answered this cycle. For example, with two links
             // where one answers, isOnline is true.
             this.isOnline = reached;
@@ -423,7 +423,7 @@ namespace SOLNOTEC.Devices
         // Refreshes one connection: on its first answer the charger object is created from the
         // version serial and announced through onAdd, and every answer is then overlaid on the
         // derived state. A charger whose connection misses two answers in a row goes off-line.
-        private bool refresh(ChargerLink l, int poll)
+        private bool refresh(ChargerLink l, int gen)
         {
             this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorRefreshHelp + l.host);
             try
@@ -450,7 +450,7 @@ namespace SOLNOTEC.Devices
                     l.reportedNotCharger = false;
                     // Checked before addCharger, so an orphaned cycle never adds a charger to the
                     // dictionary or raises onAdd.
-                    if (poll != this.generation) return false;
+                    if (gen != this.generation) return false;
                     // A newly created charger returns its first vitals answer, and it then runs
                     // through the steps below as well, so onUpdate follows onAdd in the same
                     // refresh. For an existing serial this returns null, and vitals is requested
@@ -459,7 +459,7 @@ namespace SOLNOTEC.Devices
                 }
                 charger = l.charger;
                 if (vitals == null) vitals = this.request(l, Strings.SOLNOTECTeslaWallConnectorVitalsPath);
-                if (poll != this.generation) return false; // Re-linked while waiting on the charger.
+                if (gen != this.generation) return false; // Re-linked while waiting on the charger.
 
                 if (vitals == null)
                 {
@@ -499,7 +499,7 @@ namespace SOLNOTEC.Devices
                 charger.derive();
                 // An orphaned cycle has already updated the charger object, but it raises no
                 // events.
-                if (poll != this.generation) return true;
+                if (gen != this.generation) return true;
                 if (this.onUpdate != null) this.onUpdate(charger);
                 // The alert is raised on every poll it is returned, not only when it changes.
                 if (alert != null && this.onAlert != null) this.onAlert(charger, alert);
@@ -518,7 +518,7 @@ namespace SOLNOTEC.Devices
         // or null when the charger already existed.
         private JObject addCharger(ChargerLink l, string serial)
         {
-            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorAddHelp + l.host + Strings.SOLNOTECTeslaWallConnectorPath + serial);
+            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorAddHelp + l.host + Strings.SOLNOTECTeslaWallConnectorSeparator + serial);
             TeslaWallConnectorCharger charger;
             bool added;
             lock (this.sync)
@@ -554,7 +554,7 @@ namespace SOLNOTEC.Devices
         // any answer that is not success, so every path fails the same way.
         private JObject request(ChargerLink l, string path)
         {
-            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorTryHelp + l.host + Strings.SOLNOTECTeslaWallConnectorPath + path);
+            this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorTryHelp + l.host + Strings.SOLNOTECTeslaWallConnectorSeparator + path);
             string body = l.http.getString(path, 1);
             // A failed request is only logged. The reason is the status when the charger answered,
             // or the no-answer reason otherwise, and every failure returns null.
@@ -562,7 +562,7 @@ namespace SOLNOTEC.Devices
             {
                 string reason = l.http.Answered
                     ? String.Format(Strings.SOLNOTECHttpStatusFormat, l.http.Status) : l.http.NoAnswerReason;
-                this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorSkipError + l.host + Strings.SOLNOTECTeslaWallConnectorPath + path + Strings.SOLNOTECTeslaWallConnectorFailed + reason);
+                this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorSkipError + l.host + Strings.SOLNOTECTeslaWallConnectorSeparator + path + Strings.SOLNOTECTeslaWallConnectorFailed + reason);
                 return null;
             }
             // A successful answer with an unreadable body also returns null, with no log message.

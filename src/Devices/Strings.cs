@@ -17,7 +17,7 @@ namespace SOLNOTEC.Devices
         internal const string SOLNOTECTeslaWallConnectorLifetimePath = "/api/1/lifetime";
         internal const string SOLNOTECTeslaWallConnectorWifiPath = "/api/1/wifi_status";
         internal const string SOLNOTECTeslaWallConnectorSerialProperty = "serial_number";
-        internal const string SOLNOTECTeslaWallConnectorPath = ": ";
+        internal const string SOLNOTECTeslaWallConnectorSeparator = ": ";
         internal const string SOLNOTECTeslaWallConnectorFailed = " failed: ";
         internal const string SOLNOTECTeslaWallConnectorSkipError = "teslaWallConnector: skipping ";
         internal const string SOLNOTECTeslaWallConnectorNotChargerError = ", not a Wall Connector.";
