@@ -294,12 +294,10 @@ namespace SOLNOTEC.Devices
             this.onConsole?.Invoke(Strings.SOLNOTECTeslaWallConnectorWithoutSchemeHelp + entry);
             // A null entry becomes empty, which Link drops and checkAddress turns into null.
             string host = (entry ?? String.Empty).Trim();
-            // The cuts of 7 and 8 characters assume the two scheme strings are exactly that long,
-            // so keep them in step if either string changes.
             if (host.StartsWith(Strings.SOLNOTECTeslaWallConnectorHttpScheme, StringComparison.OrdinalIgnoreCase))
-                host = host.Substring(7);
+                host = host.Substring(Strings.SOLNOTECTeslaWallConnectorHttpScheme.Length);
             else if (host.StartsWith(Strings.SOLNOTECTeslaWallConnectorHttpsScheme, StringComparison.OrdinalIgnoreCase))
-                host = host.Substring(8);
+                host = host.Substring(Strings.SOLNOTECTeslaWallConnectorHttpsScheme.Length);
             int slash = host.IndexOf('/');
             return slash < 0 ? host : host.Substring(0, slash);
         }

@@ -1,6 +1,5 @@
 /*
- * The driver's own console texts and the charger's local HTTP API names and paths. The two scheme
- * strings must stay 7 and 8 characters long, the lengths withoutScheme cuts.
+ * The driver's own console texts and the charger's local HTTP API names and paths.
  */
 namespace SOLNOTEC.Devices
 {
