@@ -126,9 +126,9 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
         canStop = false;
         alerts = new List<string>
         {
-            "Plugged In",
-            "Unplugged",
-            "Fault"
+            cPluggedIn,
+            cUnplugged,
+            cFault
         };
         // Runs while reachable is still false, so a new charger starts out offline with an empty
         // stage.
@@ -250,7 +250,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
             }
             // Negative products are clamped to 0. Unlike the state and the two flags, these
             // readings are overwritten with null when their fields are missing.
-            power = ((!watts.HasValue) ? null : new double?(Math.Max(0.0, watts.Value)));
+            power = watts.HasValue ? Math.Max(0.0, watts.Value) : null;
             current = newAmps;
             voltage = newVolts;
             frequency = num(data["grid_hz"]);
@@ -258,7 +258,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
             sessionEnergy = num(data["session_energy_wh"]);
             double? seconds = num(data["session_s"]);
             // The cast truncates fractional seconds toward zero, e.g. 5400.9 becomes 5400.
-            sessionTime = ((!seconds.HasValue) ? null : new long?((long)seconds.Value));
+            sessionTime = seconds.HasValue ? (long)seconds.Value : null;
             faults = list;
             result = null;
             // Only one alert is reported per call, in the priority order fault, plugged in,
@@ -268,15 +268,15 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
             {
                 if (evseState.GetValueOrDefault() == 7 && !wasFault)
                 {
-                    result = "Fault";
+                    result = cFault;
                 }
                 else if (isPluggedIn && !wasPluggedIn)
                 {
-                    result = "Plugged In";
+                    result = cPluggedIn;
                 }
                 else if (!isPluggedIn && wasPluggedIn)
                 {
-                    result = "Unplugged";
+                    result = cUnplugged;
                 }
             }
             primed = true;
@@ -499,7 +499,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
     public static int? whole(JToken token)
     {
         double? number = num(token);
-        if (number.HasValue && Math.Abs(number.Value) < 2147483647.0)
+        if (number.HasValue && Math.Abs(number.Value) < int.MaxValue)
         {
             return (int)Math.Round(number.Value);
         }
@@ -517,9 +517,9 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
         {
             return null;
         }
-        if (((JToken)jValue).Type == JTokenType.Boolean)
+        if (jValue.Type == JTokenType.Boolean)
         {
-            return (bool)(JToken)jValue;
+            return (bool)jValue;
         }
         double? number = num(token);
         if (number.HasValue)
@@ -527,7 +527,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
             return number.Value != 0.0;
         }
         string value = text(token);
-        if (!(value != null))
+        if (value == null)
         {
             return null;
         }
@@ -568,11 +568,7 @@ public class TeslaWallConnectorCharger : SOLNOTECApplianceDevice
         {
             byte[] bytes = Convert.FromBase64String(raw);
             string text = new UTF8Encoding(false, throwOnInvalidBytes: true).GetString(bytes);
-            if (!text.Any(delegate(char c)
-            {
-                int num = c;
-                return num < 32 || num >= 127;
-            }))
+            if (!text.Any(c => c < 32 || c >= 127))
             {
                 return text;
             }
