@@ -85,10 +85,6 @@ public class SOLNOTECDebugSwitch : IDisposable
     {
         string name = assembly.GetName().Name;
         version = SOLNOTECLicenseFiles.driverVersion(assembly);
-        if (version == string.Empty)
-        {
-            version = "";
-        }
         onConsole?.Invoke("debugSwitch: starting for assembly " + name);
         if (atStart)
         {
@@ -96,12 +92,12 @@ public class SOLNOTECDebugSwitch : IDisposable
         }
         assemblyFlag = new SOLNOTECFileFlag("debug", name);
         commonFlag = new SOLNOTECFileFlag("debug", "SOLNOTEC");
-        SOLNOTECFileFlag[] array = new SOLNOTECFileFlag[2] { assemblyFlag, commonFlag };
-        for (int i = 0; i < array.Length; i++)
+        SOLNOTECFileFlag[] flags = { assemblyFlag, commonFlag };
+        for (int i = 0; i < flags.Length; i++)
         {
-            array[i].onException = fileFlagException;
-            array[i].onChanged = fileFlagChanged;
-            array[i].Start();
+            flags[i].onException = fileFlagException;
+            flags[i].onChanged = fileFlagChanged;
+            flags[i].Start();
         }
         if (alsoOn != null)
         {
@@ -157,7 +153,7 @@ public class SOLNOTECDebugSwitch : IDisposable
         bool flag;
         lock (sync)
         {
-            flag = ((atStart || alsoOnState || (assemblyFlag?.isSet ?? false) || (commonFlag?.isSet ?? false)) ? true : false);
+            flag = atStart || alsoOnState || (assemblyFlag?.isSet ?? false) || (commonFlag?.isSet ?? false);
             // Nothing is printed or raised when the combined state has not changed.
             if (flag == on)
             {

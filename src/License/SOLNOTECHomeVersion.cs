@@ -82,9 +82,9 @@ public static class SOLNOTECHomeVersion
         try
         {
             string response = string.Empty;
-            bool flag = CrestronConsole.SendControlSystemCommand("ver", ref response);
+            bool status = CrestronConsole.SendControlSystemCommand("ver", ref response);
             Match match = matchVersion(response);
-            onConsole?.Invoke($"homeVersion: status={flag} found={match.Success}.");
+            onConsole?.Invoke($"homeVersion: status={status} found={match.Success}.");
             if (match.Success)
             {
                 // A number too large for int throws here and is reported below. current then stays
@@ -103,10 +103,9 @@ public static class SOLNOTECHomeVersion
     private static Match matchVersion(string response)
     {
         onConsole?.Invoke("homeVersion: matchVersion.");
-        string[] array = new string[2] { "Crestron Home OS", "Release Installer" };
+        string[] prefixes = { "Crestron Home OS", "Release Installer" };
         Match result = Match.Empty;
-        string[] array2 = array;
-        foreach (string pattern in array2)
+        foreach (string pattern in prefixes)
         {
             // The first pattern that matches wins, e.g. "Crestron Home OS v3.12.5" gives group 1
             // "3.12.5", group 2 "3" and group 3 "12".
