@@ -1,6 +1,6 @@
 /*
  * Keeps a set of charger connections, one per distinct address, and a dictionary of charger
- * objects keyed by the serial each charger reports in its version. Link first tears down the old
+ * objects keyed by the serial in each charger's version answer. Link first tears down the old
  * connections and builds new ones. Each new connection takes over the charger and miss count of an
  * old one with the same host. Link then takes off-line any reachable charger no connection points
  * to, polls once on the caller's thread, and starts a polling helper whose ticks run onPoll,
